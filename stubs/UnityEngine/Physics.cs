@@ -93,8 +93,10 @@ namespace UnityEngine
                 Vector3 push;
                 if (other == this || other.isTrigger || !Physics.Overlap(this, other, out push))
                     continue;
-                transform.position += push;
+                // Like Unity's skin, the controller stays a little inside what it touches, so that a
+                // resting or sliding contact goes on counting as a collision.
                 Vector3 normal = push.normalized;
+                transform.position += push - normal * Mathf.Min(push.magnitude, 1e-3f);
                 flags |= normal.y > 1e-3f ? CollisionFlags.Below : normal.y < -1e-3f ? CollisionFlags.Above : CollisionFlags.Sides;
                 Vector3 boxCenter, axisX, half;
                 GetBox(out boxCenter, out axisX, out half);
