@@ -91,7 +91,12 @@ public partial class o2dSpriteEdgeGenerator : MonoBehaviour
 		
 		// Detect the direction of the verts (must be same/consistent)
 		if (inputPolygon.CounterClockwise)
+		{
 			Array.Reverse(nodes);
+			// The colours follow their vertices; the polygon's own array stays as it is.
+			colors = (Color[])colors.Clone();
+			Array.Reverse(colors);
+		}
 
 		// find out whether the node is concave or convex and the length to the next node
 		for (var i = 0; i < nodes.Length; ++i)
