@@ -13,20 +13,26 @@ namespace UnityEngine
         /// </summary>
         public static void RunFrame()
         {
-            foreach (string message in new[] { "Start", "Update", "LateUpdate" })
+            foreach (MonoBehaviour behaviour in Running())
             {
-                foreach (GameObject go in scene.ToArray())
+                if (!behaviour.started)
                 {
-                    foreach (Component component in go.components.ToArray())
-                    {
-                        MonoBehaviour behaviour = component as MonoBehaviour;
-                        if (behaviour == null || !behaviour.enabled || !go.active || (message == "Start") == behaviour.started)
-                            continue;
-                        behaviour.started = true;
-                        behaviour.Call(message);
-                    }
+                    behaviour.started = true;
+                    behaviour.Call("Start");
                 }
             }
+            foreach (string message in new[] { "Update", "LateUpdate" })
+                foreach (MonoBehaviour behaviour in Running())
+                    if (behaviour.started)
+                        behaviour.Call(message);
+        }
+
+        static IEnumerable<MonoBehaviour> Running()
+        {
+            foreach (GameObject go in scene.ToArray())
+                foreach (Component component in go.components.ToArray())
+                    if (component is MonoBehaviour behaviour && behaviour.enabled && go.active)
+                        yield return behaviour;
         }
 
         /// <summary>Empties the scene, so that a run or a test starts from nothing.</summary>
