@@ -24,7 +24,7 @@ public class InputManager : MonoBehaviour
     {
         float dpi = Util.GetDPI();
         jumpPressed = false;
-        buttonPressed = new bool[buttonAreasInInches.Length];
+        System.Array.Clear(buttonPressed, 0, buttonPressed.Length);
         foreach (Touch touch in Input.touches)
         {
             bool onButton = false;

@@ -15,18 +15,13 @@ namespace UnityEngine
         CollidedBelow = 4,
     }
 
-    public class Collider : Component
+    public abstract class Collider : Component
     {
         public bool isTrigger;
         public bool enabled = true;
 
         /// <summary>The collider's box: its centre, its unit x axis in the XY plane and its half sizes.</summary>
-        internal virtual void GetBox(out Vector3 center, out Vector3 axisX, out Vector3 half)
-        {
-            center = transform.position;
-            axisX = Vector3.right;
-            half = Vector3.zero;
-        }
+        internal abstract void GetBox(out Vector3 center, out Vector3 axisX, out Vector3 half);
 
         public Bounds bounds
         {
