@@ -171,9 +171,6 @@ public partial class o2dSpriteEdgeGenerator : MonoBehaviour
 			// find out where the next node with a corner is
 			int nextCornerIndex = i;
 			do {
-				// This sums edge lengths up to the next corner, so the result is the path length
-				// along the outline, not the straight-line distance.
-				node.distanceToNextCorner += nodes[nextCornerIndex].distanceToNextNode;
 				nextCornerIndex = (nextCornerIndex + 1) % nodes.Length;
 			} while (nodes[nextCornerIndex].cornerType == CornerType.None && nextCornerIndex != i);
 			
@@ -278,6 +275,10 @@ public partial class o2dSpriteEdgeGenerator : MonoBehaviour
 			// find next corner node
 			int nextCornerIndex = i;
 			do {
+				// This sums edge lengths up to the next corner, so the result is the path length
+				// along the outline, not the straight-line distance.
+				// It is summed here, once every corner is inserted, up to the corner that now follows.
+				node.distanceToNextCorner += nodes[nextCornerIndex].distanceToNextNode;
 				nextCornerIndex = (nextCornerIndex + 1) % nodes.Length;
 			} while (nodes[nextCornerIndex].cornerType == CornerType.None && nextCornerIndex != i);
 			

@@ -95,6 +95,21 @@ public class O2dTests
 		Near(new[] { V(-1.5f, 0), V(0, 1.5f), V(1.5f, 0), V(0, -1.5f) }, new[] { tl[0], tl[3], tr[2], br[0] });
 	}
 
+	[Fact]
+	public void InsertedCornersGiveTheSameSpritesFromEitherStart()
+	{
+		// A clockwise house: its bends at (0, 3) and (4, 3) are too shallow for corners; one is inserted at (0, 3)
+		Generate(V(0, 0), V(0, 3), V(2, 6), V(4, 3), V(4, 0));
+		Vector3[][] first = System.Array.ConvertAll(names, Points);
+		EngineLoop.Clear();
+		Generate(V(0, 3), V(2, 6), V(4, 3), V(4, 0), V(0, 0));
+
+		for (int i = 0; i < names.Length; i++) {
+			Assert.True(GameObject.Find("g" + names[i]) != null, names[i] + " is missing");
+			Near(first[i], Points(names[i]));
+		}
+	}
+
 	static o2dtkBatchedDeformableSprite Sprite(int spriteId, params Vector3[] positions)
 	{
 		var sprite = new o2dtkBatchedDeformableSprite { spriteId = spriteId, positions = positions };
