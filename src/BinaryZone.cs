@@ -96,7 +96,8 @@ public class BinaryZone : MonoBehaviour, CameraController.IPostCameraUpdateActor
     
     void OnDestroy()
     {
-        camController.UnregisterPostCameraUpdateActor(this);
+        if (camController != null)
+            camController.UnregisterPostCameraUpdateActor(this);
     }
 
     #region CameraController.IPostCameraUpdateActor Members

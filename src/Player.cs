@@ -377,14 +377,14 @@ public class Player : BaseBehaviour
             }
         }
         
-        // Upward speed is zeroed only for ceilings angled between 180 - `slideLimit` and 180
-        // degrees, with 180 itself excluded.
+        // Upward speed is zeroed for ceilings angled between 180 - `slideLimit` and 180 degrees,
+        // a flat ceiling included.
         if ((controller.collisionFlags & CollisionFlags.CollidedAbove) != 0 && moveVelocity.y > 0)
         {
             // Cast below to get contact normal
             Physics.Raycast(contactPoint - Vector3.up, Vector3.up, out hit);
             float headBumpAngle = Vector3.Angle(hit.normal, Vector3.up);
-            if (headBumpAngle != 180 && headBumpAngle > 180 - slideLimit)
+            if (headBumpAngle > 180 - slideLimit)
             {
                 moveVelocity.y = 0;
             }
@@ -447,7 +447,7 @@ public class Player : BaseBehaviour
     {
         // Re-fetched here so the gizmos work in the editor before `Start` has run.
         controller = GetComponent<CharacterController>();
-        groundRayDistance = controller.height * 0.5f + copiedSkinWidth;
+        float groundRayDistance = controller.height * 0.5f + copiedSkinWidth;
         Vector3 center = this.transform.position + controller.center;
         Gizmos.color = Color.red;
         Gizmos.DrawLine(center, center - new Vector3(wallDetectionRayDistance, 0, 0));

@@ -13,6 +13,8 @@ public class ShowColliderGizmo : MonoBehaviour {
 	/// </summary>
 	void OnDrawGizmos()
     {
+        if (!showBorderOfCollider)
+            return;
         Gizmos.color = color;
         Vector3 bottomLeft = new Vector3(collider.bounds.min.x, collider.bounds.min.y, collider.bounds.center.z);
         Vector3 bottomRight = new Vector3(collider.bounds.max.x, collider.bounds.min.y, collider.bounds.center.z);

@@ -619,7 +619,7 @@ public partial class o2dSpriteEdgeGenerator : MonoBehaviour
 			if (angle > 180.0f)
 				angle -= 180.0f;
 			if (angle < minAngle) {
-				minAngle = nodes[k].angle;
+				minAngle = angle;
 				j = k;
 			}
 		}

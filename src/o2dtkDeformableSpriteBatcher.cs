@@ -23,7 +23,12 @@ public class o2dtkDeformableSpriteBatcher : MonoBehaviour
 
     protected void OnDestroy()
     {
-        if (mesh) Destroy(mesh);
+        // Outside play mode, where this class also runs, only an immediate destroy frees the mesh.
+        if (mesh)
+        {
+            if (Application.isPlaying) Destroy(mesh);
+            else DestroyImmediate(mesh);
+        }
     }
 
     /// <summary>
@@ -35,6 +40,8 @@ public class o2dtkDeformableSpriteBatcher : MonoBehaviour
     {
         if (spriteCollection != null)
             spriteCollectionInst = spriteCollection.inst;
+        else
+            spriteCollectionInst = null;
         
         if (mesh == null)
         {

@@ -110,6 +110,18 @@ public class O2dTests
 		}
 	}
 
+	[Fact]
+	public void InsertedCornerGoesToTheOutwardBendBeforeAnInwardOne()
+	{
+		// Clockwise; between the corners at (0, 0) and the top, the left side bends 20 degrees
+		// outward at (0, 4), then 10 degrees back at (1.37, 7.76)
+		Generate(V(0, 0), V(0, 4), V(1.368f, 7.759f), V(2.063f, 11.698f), V(6, 0));
+
+		Vector3[] corner = Points("tlcv");
+		Vector3 middle = (corner[0] + corner[1] + corner[2] + corner[3]) / 4;
+		Assert.True((middle - V(0, 4)).magnitude < 1, "tlcv at " + middle);
+	}
+
 	static o2dtkBatchedDeformableSprite Sprite(int spriteId, params Vector3[] positions)
 	{
 		var sprite = new o2dtkBatchedDeformableSprite { spriteId = spriteId, positions = positions };

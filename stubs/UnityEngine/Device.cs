@@ -10,6 +10,12 @@ namespace UnityEngine
         public static float deltaTime = 1f / 60;
     }
 
+    public static class Application
+    {
+        /// <summary>False while the editor works outside play mode.</summary>
+        public static bool isPlaying = true;
+    }
+
     public static class Screen
     {
         public static int width = 1920;
