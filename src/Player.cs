@@ -161,13 +161,13 @@ public class Player : BaseBehaviour
         }
 
         // getting input data about direction change, checking edge cases.
-        bool direchionToggleIsDown = inputManager.buttonPressed[toggleDirectionButtonID] || Input.GetButton("ToggleDirection");
+        bool directionToggleIsDown = inputManager.buttonPressed[toggleDirectionButtonID] || Input.GetButton("ToggleDirection");
         // Toggles only on the press edge, so holding the button flips direction once.
-        if (!directionToggleWasDown && direchionToggleIsDown)
+        if (!directionToggleWasDown && directionToggleIsDown)
         {
             headedToGoal = !headedToGoal;
         }
-        directionToggleWasDown = direchionToggleIsDown;
+        directionToggleWasDown = directionToggleIsDown;
 
 
         // code to transition to rolling state
