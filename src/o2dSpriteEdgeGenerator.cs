@@ -125,18 +125,18 @@ public partial class o2dSpriteEdgeGenerator : MonoBehaviour
 			if (angle < 135.0f || angle > 225.0f) {
 				// The direction of the next edge, measured from up and split into four 90-degree
 				// sectors, picks which side the corner faces.
-				float angle1 = AngleBetweenVectors(Vector2.up, node.vectorNext);
-				if (angle1 >= 315.0f || angle1 < 45.0f) {
+				float nextEdgeAngle = AngleBetweenVectors(Vector2.up, node.vectorNext);
+				if (nextEdgeAngle >= 315.0f || nextEdgeAngle < 45.0f) {
 					if (angle < 135.0f)
 						node.cornerType = CornerType.Tlcc;
 					else
 						node.cornerType = CornerType.Blcv;
-				} else if (angle1 >= 45.0f && angle1 < 135.0f) {
+				} else if (nextEdgeAngle >= 45.0f && nextEdgeAngle < 135.0f) {
 					if (angle < 135.0f)
 						node.cornerType = CornerType.Blcc;
 					else
 						node.cornerType = CornerType.Brcv;
-				} else if (angle1 >= 135.0f && angle1 < 225.0f) {
+				} else if (nextEdgeAngle >= 135.0f && nextEdgeAngle < 225.0f) {
 					if (angle < 135.0f)
 						node.cornerType = CornerType.Brcc;
 					else
@@ -390,10 +390,10 @@ public partial class o2dSpriteEdgeGenerator : MonoBehaviour
 			increment++;
 		}
 		// add an empty GO to be root of all deformable sprites
-		GameObject tempGO = new GameObject(goName);
-		tempGO.transform.position = polygonTransform.position;
-		tempGO.transform.localRotation = Quaternion.identity;
-		tempGO.transform.localScale = Vector3.one;
+		GameObject rootGO = new GameObject(goName);
+		rootGO.transform.position = polygonTransform.position;
+		rootGO.transform.localRotation = Quaternion.identity;
+		rootGO.transform.localScale = Vector3.one;
 
 		List<Vector3> vertices_new = new List<Vector3>(8);
 		List<Node> innerNodes = new List<Node>(4);
@@ -465,13 +465,13 @@ public partial class o2dSpriteEdgeGenerator : MonoBehaviour
 				colors[i],		// put vertex color
 				flipIt,
 				false);
-			deformableSprite.transform.parent = tempGO.transform;
+			deformableSprite.transform.parent = rootGO.transform;
 			deformableSprite.transform.localPosition = new Vector3(0, 0, worldZOfSprites);
 			
 			// create the in between sprites
 			if (node.shouldLinkToNextCorner
 				&& node.distanceToNextCorner > minimumEdgeLengthFactor + spriteSize) {
-				bool f = false;
+				bool horizontalPairs = false;
 				if (node.cornerType == CornerType.Blcc
 					|| node.cornerType == CornerType.Brcv) {
 					cornerNameToUse = bName;
@@ -480,21 +480,21 @@ public partial class o2dSpriteEdgeGenerator : MonoBehaviour
 					vertices_new.Add(node.localPoints[0]);
 					
 					// add points per each node between corners
-					foreach (var j in innerNodes)
+					foreach (var innerNode in innerNodes)
 					{
-						Vector3 dirOut = Vector3.Lerp(j.vectorLast, j.vectorNext, 0.5f).normalized;
+						Vector3 dirOut = Vector3.Lerp(innerNode.vectorLast, innerNode.vectorNext, 0.5f).normalized;
 						
 						// The bisector of the two edge vectors points to the inside of the angle.
 						// For convex nodes it is flipped so inner and outer stay on consistent
 						// sides of the outline.
-						if (IsConvex(j))
+						if (IsConvex(innerNode))
 							dirOut *= -1.0f;					
 						
 						// Each inner node adds an inner/outer pair. The edge strip is the two
 						// points at the current corner, one pair per inner node, then two points
 						// at the next corner.
-						vertices_new.Add(dirOut * -innerNodeDistance + j.localPosition);
-						vertices_new.Add(dirOut * outerNodeDistance + j.localPosition);
+						vertices_new.Add(dirOut * -innerNodeDistance + innerNode.localPosition);
+						vertices_new.Add(dirOut * outerNodeDistance + innerNode.localPosition);
 					}
 					
 					// add points on the side of the node with a corner
@@ -506,22 +506,22 @@ public partial class o2dSpriteEdgeGenerator : MonoBehaviour
 				}
 				else if (node.cornerType == CornerType.Blcv
 					|| node.cornerType == CornerType.Tlcc) {
-					f = true;
+					horizontalPairs = true;
 					cornerNameToUse = lName;
 					// add points on the side of the node with a corner
 					vertices_new.Add(node.localPoints[3]);
 					vertices_new.Add(node.localPoints[1]);
 					
 					// add points per each node between corners
-					foreach (var j in innerNodes)
+					foreach (var innerNode in innerNodes)
 					{
-						Vector3 dirOut = Vector3.Lerp(j.vectorLast, j.vectorNext, 0.5f).normalized;
+						Vector3 dirOut = Vector3.Lerp(innerNode.vectorLast, innerNode.vectorNext, 0.5f).normalized;
 	
-						if (IsConvex(j))
+						if (IsConvex(innerNode))
 							dirOut *= -1.0f;					
 						
-						vertices_new.Add(dirOut * -innerNodeDistance + j.localPosition);
-						vertices_new.Add(dirOut * outerNodeDistance + j.localPosition);
+						vertices_new.Add(dirOut * -innerNodeDistance + innerNode.localPosition);
+						vertices_new.Add(dirOut * outerNodeDistance + innerNode.localPosition);
 					}
 					
 					// add points on the side of the node with a corner
@@ -536,15 +536,15 @@ public partial class o2dSpriteEdgeGenerator : MonoBehaviour
 					vertices_new.Add(node.localPoints[3]);
 					
 					// add points per each node between corners
-					foreach (var j in innerNodes)
+					foreach (var innerNode in innerNodes)
 					{
-						Vector3 dirOut = Vector3.Lerp(j.vectorLast, j.vectorNext, 0.5f).normalized;
+						Vector3 dirOut = Vector3.Lerp(innerNode.vectorLast, innerNode.vectorNext, 0.5f).normalized;
 	
-						if (IsConvex(j))
+						if (IsConvex(innerNode))
 							dirOut *= -1.0f;					
 						
-						vertices_new.Add(dirOut * -innerNodeDistance + j.localPosition);
-						vertices_new.Add(dirOut * outerNodeDistance + j.localPosition);
+						vertices_new.Add(dirOut * -innerNodeDistance + innerNode.localPosition);
+						vertices_new.Add(dirOut * outerNodeDistance + innerNode.localPosition);
 					}
 					
 					// add points on the side of the node with a corner
@@ -554,21 +554,21 @@ public partial class o2dSpriteEdgeGenerator : MonoBehaviour
 				else
 				{
 					cornerNameToUse = rName;
-					f = true;
+					horizontalPairs = true;
 					// add points on the side of the node with a corner
 					vertices_new.Add(node.localPoints[0]);
 					vertices_new.Add(node.localPoints[2]);
 					
 					// add points per each node between corners
-					foreach (var j in innerNodes)
+					foreach (var innerNode in innerNodes)
 					{
-						Vector3 dirOut = Vector3.Lerp(j.vectorLast, j.vectorNext, 0.5f).normalized;
+						Vector3 dirOut = Vector3.Lerp(innerNode.vectorLast, innerNode.vectorNext, 0.5f).normalized;
 
-						if (IsConvex(j))
+						if (IsConvex(innerNode))
 							dirOut *= -1.0f;					
 						
-						vertices_new.Add(dirOut * -innerNodeDistance + j.localPosition);
-						vertices_new.Add(dirOut * outerNodeDistance + j.localPosition);				
+						vertices_new.Add(dirOut * -innerNodeDistance + innerNode.localPosition);
+						vertices_new.Add(dirOut * outerNodeDistance + innerNode.localPosition);				
 					}
 					
 					// add points on the side of the node with a corner
@@ -584,9 +584,9 @@ public partial class o2dSpriteEdgeGenerator : MonoBehaviour
 					vertices_new.ToArray(),
 					colors[i],		// put vertex color
 					false,
-					f);
+					horizontalPairs);
 				
-				deformableSprite.transform.parent = tempGO.transform;
+				deformableSprite.transform.parent = rootGO.transform;
 				deformableSprite.transform.localPosition = new Vector3(0, 0, worldZOfSprites);
 			}
 			
