@@ -48,7 +48,7 @@ public class BinaryZone : MonoBehaviour, CameraController.IPostCameraUpdateActor
         totalBounds = new Bounds(transform.position, Vector3.zero);
         foreach (Renderer renderer in renderers)
         {
-            Bounds rendererBounds = renderer.renderer.bounds;
+            Bounds rendererBounds = renderer.bounds;
             totalBounds.Encapsulate(rendererBounds.min);
             totalBounds.Encapsulate(rendererBounds.max);
         }
