@@ -10,7 +10,7 @@ public class o2dtkDeformableSpriteBatcher : MonoBehaviour
     public o2dtkBatchedDeformableSprite[] batchedSprites;
     public tk2dSpriteCollectionData spriteCollection;
     [SerializeField]
-    Vector3 _scale = new Vector3(1,1,1);
+    Vector3 _scale = Vector3.one;
     
     tk2dSpriteCollectionData spriteCollectionInst;
     
@@ -177,9 +177,9 @@ public class o2dtkDeformableSpriteBatcher : MonoBehaviour
             int[] thisSpritesIndices = new int[(batchedSprite.positions.Length-2)*3];
             UpdateThisSpritesIndices(ref thisSpritesIndices, batchedSprite.positions.Length, batchedSprite.reversedTriangulationQuad);
             
-            foreach (int indice in thisSpritesIndices)
+            foreach (int index in thisSpritesIndices)
             {
-                spritesTriangles.Add(spritesFirstPositionId + indice);
+                spritesTriangles.Add(spritesFirstPositionId + index);
             }
             
             for (int i = 0; i < batchedSprite.positions.Length; i++)
