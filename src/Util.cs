@@ -25,7 +25,7 @@ public class Util : MonoBehaviour
         Vector3 bottomLeft = new Vector3(-halfwidth + worldCenter.x, -halfheight + worldCenter.y, worldCenter.z);
         Vector3 bottomRight = new Vector3(halfwidth + worldCenter.x, -halfheight + worldCenter.y, worldCenter.z);
         Vector3 topRight = new Vector3(halfwidth + worldCenter.x, halfheight + worldCenter.y, worldCenter.z);
-        Vector3 topLeft = new Vector3(-halfwidth + worldCenter.x, height/2 + worldCenter.y, worldCenter.z);
+        Vector3 topLeft = new Vector3(-halfwidth + worldCenter.x, halfheight + worldCenter.y, worldCenter.z);
         Gizmos.DrawLine(bottomLeft, bottomRight);
         Gizmos.DrawLine(bottomRight, topRight);
         Gizmos.DrawLine(topRight, topLeft);
